@@ -53,10 +53,10 @@ namespace KNmEmposBD
             // further calls.
             Set_Appserver(g_valueA, g_valueB);
 
-            // A login result of 1 is treated as failure and raised with the server's error text.
-            // Any other value, including the 0 that ProgramLogin returns on a communication or
-            // timeout error, lets the caller go ahead and retry on the new channel.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // A login result of 0, which ProgramLogin also returns on a communication or timeout
+            // error, is a failure and is raised with the error text. A successful login (1) lets
+            // the caller go ahead and retry on the new channel.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 0)
                 throw new COMException(g_Txterror);
         }
 

@@ -9,6 +9,7 @@ using KNmEmposBD.ServiceReference;
 
 namespace ServidorAplicacion
 {
+    // Mono's WCF sends a FaultException's message to the client only with IncludeExceptionDetailInFaults.
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class ServidorSimulado : IKNmEmposWCF
     {

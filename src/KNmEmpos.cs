@@ -18,8 +18,8 @@ namespace KNmEmposBD
     {
 
         /// <summary>
-        /// Service channel. It is replaced wholesale by Set_Appserver, so a reconnect drops the old
-        /// channel without closing it here.
+        /// Service channel. It is replaced wholesale by Set_Appserver, which aborts the old channel
+        /// first, because on a reconnect that channel has failed and Close would throw.
         /// </summary>
         private IKNmEmposWCF com  ;
         private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
@@ -68,6 +68,8 @@ namespace KNmEmposBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmEmposWCF>(valueA, valueB).Channel;
         }
         #endregion
@@ -103,8 +105,9 @@ namespace KNmEmposBD
         #region IAppServer Members
 
         /// <summary>
-        /// Retries exactly once after a communication error or timeout, on a fresh channel with a
-        /// fresh login. If the retry fails, its exception is not converted to a COMException.
+        /// After a communication error or timeout this opens a fresh channel with a fresh login, but
+        /// does not send the delta again, as the server may already have applied it. The failure
+        /// goes to the caller as a COM error.
         /// FaultException is caught first because it derives from CommunicationException, and it
         /// should surface as a COM error rather than trigger a reconnect.
         /// </summary>
@@ -121,17 +124,15 @@ namespace KNmEmposBD
             {
                 throw new COMException(f.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException c)
             {
                 InicializaServer();
-                object lObj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return lObj == null ? DBNull.Value : lObj;
+                throw new COMException(c.Message);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException xTo)
             {
                 InicializaServer();
-                object lObj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return lObj == null ? DBNull.Value : lObj;
+                throw new COMException(xTo.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -545,8 +546,8 @@ namespace KNmEmposBD
 
 
         /// <summary>
-        /// Reconnects and retries once, like AS_ApplyUpdates. The statement therefore runs a second
-        /// time if the first attempt reached the server before the channel failed.
+        /// Reconnects like AS_ApplyUpdates but does not send the statement again, as it may already
+        /// have run before the channel failed. The failure goes to the caller as a COM error.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -562,25 +563,15 @@ namespace KNmEmposBD
             {
                 throw new COMException(f.Message);
             }
-            catch (System.ServiceModel.CommunicationException )
+            catch (System.ServiceModel.CommunicationException c)
             {
                 InicializaServer();
-                // pDataIN is cast again because the lpDatIN declared in the try block is out of
-                // scope in this catch block.
-                object[] lpDatIN = (object[])pDataIN;
-                object[] lpDatOUT;
-                int liRsp = com.EjecutarSQL(lpDatIN, out lpDatOUT, out pStError);
-                pDataOUT = lpDatOUT;
-                return liRsp;
+                throw new COMException(c.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException )
+            catch (System.TimeoutException t)
             {
                 InicializaServer();
-                object[] lpDatIN = (object[])pDataIN;
-                object[] lpDatOUT;
-                int liRsp = com.EjecutarSQL(lpDatIN, out lpDatOUT, out pStError);
-                pDataOUT = lpDatOUT;
-                return liRsp;
+                throw new COMException(t.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

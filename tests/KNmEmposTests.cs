@@ -170,20 +170,27 @@ namespace KNmEmposBD.Tests
             Assert.Equal("Sesion no iniciada: llame primero a ProgramLogin", e.Message);
         }
 
+        /// <summary>
+        /// EjecutarSQL and AS_ApplyUpdates reconnect but do not send again what may already have run:
+        /// the failed call throws and the next one goes through on the new session.
+        /// </summary>
         [Fact]
-        public void TrasReiniciar_EjecutarSQLYAS_GetRecordsReconectan()
+        public void TrasReiniciar_EjecutarSQLYAS_ApplyUpdatesReconectanSinReenviar()
         {
             Login();
             object datos, owner = null, parametros = "";
             string error;
             int errores, registros;
             emp.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error);
-            emp.AS_ApplyUpdates("Reconexion", "fila", 0, out errores, ref owner);
             Reiniciar();
+            Assert.Throws<COMException>(() => emp.EjecutarSQL(new object[] { "INSERT 1" }, out datos, out error));
             Assert.Equal(1, emp.EjecutarSQL(new object[] { "SELECT 2" }, out datos, out error));
             Assert.Equal(new object[] { "SELECT 2", 1 }, (object[])datos);
             Reiniciar();
-            Assert.Equal("fila", emp.AS_GetRecords("Reconexion", -1, out registros, 0, "", ref parametros, ref owner));
+            Assert.Throws<COMException>(() => emp.AS_ApplyUpdates("Reconexion", "fila 1", 0, out errores, ref owner));
+            emp.AS_ApplyUpdates("Reconexion", "fila 2", 0, out errores, ref owner);
+            Reiniciar();
+            Assert.Equal("fila 2", emp.AS_GetRecords("Reconexion", -1, out registros, 0, "", ref parametros, ref owner));
         }
 
         [Fact]

@@ -10,7 +10,7 @@ namespace KNmEmposBD
         /// <summary>
         /// Must be called first. It creates the channel that every other member depends on.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         /// <summary>
         /// Returns 0 with the error in p_txtError on a connection failure or timeout, rather than
         /// throwing.

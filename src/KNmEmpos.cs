@@ -35,8 +35,8 @@ namespace KNmEmposBD
         /// Connection arguments kept from the last Set_Appserver so InicializaServer can rebuild
         /// the channel with the same values.
         /// </summary>
-        private String g_valueA;
-        private String g_valueB;
+        private String g_servidor;
+        private String g_puerto;
 
         public KNmEmpos()
         {
@@ -51,7 +51,7 @@ namespace KNmEmposBD
         {
             // The channel must be rebuilt before logging in. A faulted WCF channel cannot carry
             // further calls.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             // A login result of 0, which ProgramLogin also returns on a communication or timeout
             // error, is a failure and is raised with the error text. A successful login (1) lets
@@ -64,13 +64,13 @@ namespace KNmEmposBD
         /// Stores the arguments before creating the channel, so a later reconnect reuses them even
         /// if this call is the only one made.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmEmposWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmEmposWCF>(pStServidor, pStPuerto).Channel;
         }
         #endregion
 

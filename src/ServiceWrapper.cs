@@ -4,16 +4,16 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Creates the session channel for contract T to the application server at
-    /// net.tcp://{valueA}:{valueB}/{contract name}, where valueA is the host and valueB the port.
+    /// net.tcp://{servidor}:{puerto}/{contract name}.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name);
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
     }

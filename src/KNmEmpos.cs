@@ -471,9 +471,9 @@ namespace KNmEmposBD
             try
             {
                 object[] lData = (object[])pArrPrograma;
-                object[] pDataIN;
-                com.BuscarPathProgramaArreglo(lData, pStParams, pStTipUsua, pStCodUsua, out pDataIN);
-                pDataOUT = pDataIN; 
+                object[] lpdataOUT;
+                com.BuscarPathProgramaArreglo(lData, pStParams, pStTipUsua, pStCodUsua, out lpdataOUT);
+                pDataOUT = lpdataOUT; 
             }
             catch (System.ServiceModel.FaultException f)
             {

@@ -151,9 +151,7 @@ namespace KNmEmposBD
             if (Params is DBNull) Params = "";
             object[] lParams;
             
-            // The DBNull test can never be true once the first test has passed. Only the array
-            // check decides this branch.
-            if (Params is object[] && (!(Params is System.DBNull)))
+            if (Params is object[])
                 lParams = (object[])Params;
             else
             {
@@ -498,8 +496,7 @@ namespace KNmEmposBD
             try
             {
                 object[] lpdataIN = (object[])pDataIN;
-                int lIntRsp = com.GenerarRMT(lpdataIN);
-                return lIntRsp;
+                return com.GenerarRMT(lpdataIN);
             }
             catch (System.ServiceModel.FaultException f)
             {
